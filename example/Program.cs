@@ -53,9 +53,9 @@ namespace VoidRefExample
             {
                 frame = PgmReader.Read(args[0]);
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is UnauthorizedAccessException)
             {
-                throw new UsageException("cannot read frame " + args[0] + ": " + ex.Message);
+                throw new UsageException("cannot read frame: " + ex.Message);
             }
 
             var algorithm = new VoidReferenceDetectionAlgorithm();
