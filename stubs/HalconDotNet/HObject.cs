@@ -84,10 +84,14 @@ namespace HalconDotNet
 
         /// <summary>Integer types ("byte", "uint2") round and clip the values written into them.</summary>
         public ImageData(int width, int height, string type, double[] gray, RegionData domain)
+            : this(width, height, type, domain, type == "real" ? gray
+                : gray.Select(g => System.Math.Min(type == "byte" ? 255 : 65535, System.Math.Max(0, System.Math.Round(g)))).ToArray())
         {
-            Width = width; Height = height; Type = type; Domain = domain;
-            double max = type == "byte" ? 255 : 65535;
-            Gray = type == "real" ? gray : gray.Select(g => System.Math.Min(max, System.Math.Max(0, System.Math.Round(g)))).ToArray();
+        }
+
+        private ImageData(int width, int height, string type, RegionData domain, double[] gray)
+        {
+            Width = width; Height = height; Type = type; Domain = domain; Gray = gray;
         }
 
         public static RegionData Full(int width, int height)
@@ -107,7 +111,7 @@ namespace HalconDotNet
 
         public ImageData WithDomain(RegionData domain)
         {
-            return new ImageData(Width, Height, Type, Gray, domain.Intersect(Full(Width, Height)));
+            return new ImageData(Width, Height, Type, domain.Intersect(Full(Width, Height)), Gray);
         }
     }
 

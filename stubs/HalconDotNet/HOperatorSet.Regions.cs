@@ -98,9 +98,17 @@ namespace HalconDotNet
         public static void AreaCenter(HObject regions, out HTuple area, out HTuple row, out HTuple column)
         {
             var list = regions.Of<RegionData>("AreaCenter").ToList();
+            var rows = new double[list.Count];
+            var cols = new double[list.Count];
+            for (int i = 0; i < list.Count; i++)
+                foreach (var p in list[i].Points())
+                {
+                    rows[i] += (double)p.Key / list[i].Area;
+                    cols[i] += (double)p.Value / list[i].Area;
+                }
             area = new HTuple(list.Select(r => (object)(long)r.Area).ToArray());
-            row = new HTuple(list.Select(r => r.Area == 0 ? 0.0 : r.Points().Average(p => p.Key)).ToArray());
-            column = new HTuple(list.Select(r => r.Area == 0 ? 0.0 : r.Points().Average(p => p.Value)).ToArray());
+            row = rows;
+            column = cols;
         }
 
         /// <summary>Only the feature "area" with one inclusive range is needed here.</summary>
