@@ -192,8 +192,7 @@ namespace HalconDotNet
             regionDynThresh = Wrap(origImage.Of<ImageData>("DynThreshold").Select(img =>
             {
                 var domain = img.Domain.Intersect(thresh.Domain);
-                return RegionData.Build(domain.Row0, domain.Col0, domain.Row0 + domain.Height - 1, domain.Col0 + domain.Width - 1,
-                    (r, c) => domain.Contains(r, c) && (light ? img[r, c] >= thresh[r, c] + offset.D : img[r, c] <= thresh[r, c] - offset.D));
+                return domain.InBox((r, c) => domain.Contains(r, c) && (light ? img[r, c] >= thresh[r, c] + offset.D : img[r, c] <= thresh[r, c] - offset.D));
             }).ToList());
         }
 
@@ -203,8 +202,7 @@ namespace HalconDotNet
             region = Wrap(image.Of<ImageData>("Threshold").Select(img =>
             {
                 var d = img.Domain;
-                return RegionData.Build(d.Row0, d.Col0, d.Row0 + d.Height - 1, d.Col0 + d.Width - 1,
-                    (r, c) => d.Contains(r, c) && img[r, c] >= minGray.D && img[r, c] <= maxGray.D);
+                return d.InBox((r, c) => d.Contains(r, c) && img[r, c] >= minGray.D && img[r, c] <= maxGray.D);
             }).ToList());
         }
 

@@ -51,6 +51,12 @@ namespace HalconDotNet
             return Trim(r0, c0, h, w, mask);
         }
 
+        /// <summary>Evaluates inside over this region's bounding box and trims the result.</summary>
+        public RegionData InBox(Func<int, int, bool> inside)
+        {
+            return Build(Row0, Col0, Row0 + Height - 1, Col0 + Width - 1, inside);
+        }
+
         public static RegionData FromPoints(IEnumerable<KeyValuePair<int, int>> points)
         {
             var list = new List<KeyValuePair<int, int>>(points);
@@ -122,7 +128,7 @@ namespace HalconDotNet
 
         public RegionData Subtract(RegionData other)
         {
-            return Build(Row0, Col0, Row0 + Height - 1, Col0 + Width - 1, (r, c) => Contains(r, c) && !other.Contains(r, c));
+            return InBox((r, c) => Contains(r, c) && !other.Contains(r, c));
         }
 
         /// <summary>The offsets of the disk dr² + dc² &lt;= radius².</summary>
@@ -153,7 +159,7 @@ namespace HalconDotNet
         public RegionData Erode(double radius)
         {
             var disk = Disk(radius);
-            return Build(Row0, Col0, Row0 + Height - 1, Col0 + Width - 1, (r, c) =>
+            return InBox((r, c) =>
             {
                 foreach (var o in disk)
                     if (!Contains(r + o.Key, c + o.Value)) return false;
@@ -230,7 +236,7 @@ namespace HalconDotNet
                 next++;
             }
             // Label 1 starts at the corner outside the box: the outer background.
-            return Build(Row0, Col0, Row0 + Height - 1, Col0 + Width - 1, (r, c) =>
+            return InBox((r, c) =>
             {
                 if (Contains(r, c)) return true;
                 int l = label[(r - Row0 + 1) * w + c - Col0 + 1];
@@ -241,7 +247,7 @@ namespace HalconDotNet
         /// <summary>Pixels with a 4-neighbour outside the region.</summary>
         public RegionData InnerBoundary()
         {
-            return Build(Row0, Col0, Row0 + Height - 1, Col0 + Width - 1, (r, c) => Contains(r, c)
+            return InBox((r, c) => Contains(r, c)
                 && !(Contains(r - 1, c) && Contains(r + 1, c) && Contains(r, c - 1) && Contains(r, c + 1)));
         }
 
@@ -295,7 +301,7 @@ namespace HalconDotNet
             for (int i = 0; i < n; i++)
                 onEdge.AddRange(Line(rows[i], cols[i], rows[(i + 1) % n], cols[(i + 1) % n]));
             var edges = FromPoints(onEdge);
-            return Build(edges.Row0, edges.Col0, edges.Row0 + edges.Height - 1, edges.Col0 + edges.Width - 1, (r, c) =>
+            return edges.InBox((r, c) =>
             {
                 if (edges.Contains(r, c)) return true;
                 bool inside = false;
