@@ -449,9 +449,8 @@ namespace Cytatec.Alg.XT2600
         }
 
         /// <summary>
-        /// Only the first call allocates the lists and per-joint arrays and reads the CAD
-        /// positions. Later calls dispose the previous run's objects and return, so sizes and
-        /// positions keep the values taken on the first call.
+        /// Allocates the lists and per-joint arrays and reads the CAD positions of the current
+        /// exchange data. Later calls first dispose the previous run's objects.
         /// </summary>
         private void InitializeObjects()
         {
@@ -460,7 +459,6 @@ namespace Cytatec.Alg.XT2600
             if (initialized)
             {
                 this.CleanUp();
-                return;
             }
 
             initialized = true;
@@ -798,6 +796,7 @@ namespace Cytatec.Alg.XT2600
                 }
                 // The exclusion polygon is placed at the CAD position only. The ROI translation,
                 // scale and rotation do not apply to it.
+                ExclPoly[cnt].Dispose();
                 genExclPoly(CadY[cnt], CadX[cnt], out ExclPoly[cnt], cnt);
                 HOperatorSet.Union2(ho_measExclRegions[cnt], ExclPoly[cnt], out ho_measExclRegions[cnt]);
 
@@ -806,7 +805,8 @@ namespace Cytatec.Alg.XT2600
             // detection. UFO detection and contrast measurement still read the unclipped image.
             if (!this.TuningParameters.UseRawImage.Value)
             {
-                ho_KantenFilter = ClipGrayvalues(ho_KantenFilter, 32000);
+                ho_KantenFilter.Dispose();
+                ho_KantenFilter = ClipGrayvalues(this.Image, 32000);
             }
 
             HObject ho_voidImage, ho_voidImageSmooth, ho_GrassRegions;
@@ -846,12 +846,16 @@ namespace Cytatec.Alg.XT2600
                 try
                 {
 
+                    ROIs[k].Dispose();
                     genROI(CadY[k], CadX[k], out ROIs[k], k);
 
                     //subtract exclusion window
                     HObject tmpROI = ROIs[k].CopyObj(1, -1);
                     if (ho_measExclRegions[k] != null)
-                        HOperatorSet.Difference(tmpROI, ho_measExclRegions[k], out tmpROI);
+                    {
+                        tmpROI.Dispose();
+                        HOperatorSet.Difference(ROIs[k], ho_measExclRegions[k], out tmpROI);
+                    }
                     // Each joint's exclusion region is used only once, so it is released here.
                     ho_measExclRegions[k].Dispose();
 
@@ -861,6 +865,7 @@ namespace Cytatec.Alg.XT2600
                     // UFO values and the rule items added at start.
                     if (roiArea.Length < 1)
                     {
+                        tmpROI.Dispose();
                         continue;
                     }
 
@@ -886,18 +891,22 @@ namespace Cytatec.Alg.XT2600
 
                     HObject newRef, newRefSmooth;
                     HOperatorSet.ReduceDomain(this.Image, tmpROI, out newRef);
-                    HOperatorSet.SmoothImage(newRef, out newRefSmooth, "shen", this.TuningParameters.FilterUFO.Value);
-                    HOperatorSet.ReduceDomain(newRefSmooth, tmpROI, out newRefSmooth);
+                    HOperatorSet.SmoothImage(newRef, out ho_huh, "shen", this.TuningParameters.FilterUFO.Value);
+                    HOperatorSet.ReduceDomain(ho_huh, tmpROI, out newRefSmooth);
+                    ho_huh.Dispose();
 
                     // UFO candidates are pixels brighter than the smoothed ROI by more than
                     // DetectDynamicThresholdUFO. This path uses the unclipped image.
                     HOperatorSet.DynThreshold(newRef, newRefSmooth, out ho_resultGrass, new HTuple(this.TuningParameters.DetectDynamicThresholdUFO.Value), "light");
+                    newRef.Dispose();
+                    newRefSmooth.Dispose();
                     // A radius of 0 keeps thin bright structures.
                     if (this.TuningParameters.DetectMinStructureUFO.Value > 0)
                         HOperatorSet.OpeningCircle(ho_resultGrass, out ho_resultGrass, this.TuningParameters.DetectMinStructureUFO.Value);
                     HOperatorSet.Connection(ho_resultGrass, out ho_resultAll);
 
                     // The minimum UFO area is in pixels, not sqmm.
+                    UFOs[k].Dispose();
                     HOperatorSet.SelectShape(ho_resultAll, out UFOs[k], "area", "and",
                         this.TuningParameters.SelectMinAreaPixelUFO.Value, 999999999999999999);
 
@@ -963,6 +972,7 @@ namespace Cytatec.Alg.XT2600
                                 measurements.Add(new MeasurementItem(GreatestContrast[i1], 0));
                                 measurements.Add(new MeasurementItem(AreaGreatestContrast[i1], 0));
                             }
+                            tmpROI.Dispose();
                             continue;
                         }
                     }
@@ -1081,6 +1091,7 @@ namespace Cytatec.Alg.XT2600
                         if (this.TuningParameters.AreaThreshLo[i1].Value != 0 || this.TuningParameters.AreaThresh[i1].Value != 0)
                         {
                             ho_temp2.Dispose();
+                            MeasurementDrawVoids[k][i1].Dispose();
                             // Area and environment limits are entered in sqmm and converted to
                             // pixels. For example, 0.04 sqmm at 50 px/mm is 100 px². Contrast
                             // limits stay in percent.
@@ -1096,7 +1107,10 @@ namespace Cytatec.Alg.XT2600
                             // Reject regions are stored only when the rule fires. The drawn
                             // measurement regions are replaced on every active rule.
                             if (flagg)
+                            {
+                                RejectVoids[k][i1].Dispose();
                                 RejectVoids[k][i1] = ho_temp2.CopyObj(1, -1);
+                            }
                         }
                         measurements.Add(new MeasurementItem(Defect[i1], flagg ? 1 : 0));
                         measurements.Add(new MeasurementItem(NumVoids[i1], number));
@@ -1114,6 +1128,7 @@ namespace Cytatec.Alg.XT2600
                     selClosedReg.Dispose();
                     selClosedReg2.Dispose();
                     ho_GrassRegions.Dispose();
+                    tmpROI.Dispose();
                     #endregion
 
                 }
@@ -1131,6 +1146,7 @@ namespace Cytatec.Alg.XT2600
                 }
 
             }//k, Joints
+            ho_KantenFilter.Dispose();
             if (exceptions != null)
                 throw exceptions;
 
@@ -1170,6 +1186,7 @@ namespace Cytatec.Alg.XT2600
                 HOperatorSet.Threshold(grad, out temp3, this.TuningParameters.VoidGradientMinStrength.Value < m ? this.TuningParameters.VoidGradientMinStrength.Value : m, m);
                 // Kept per joint for the selection overlay. It stays the empty object of this run
                 // when the check is inactive.
+                MinGradientBoundary[idx].Dispose();
                 HOperatorSet.CopyObj(temp3, out MinGradientBoundary[idx], 1, -1);
                 grad.Dispose();
                 HOperatorSet.Boundary(voids, out grad, "inner");
@@ -1698,6 +1715,7 @@ namespace Cytatec.Alg.XT2600
                 HOperatorSet.ReduceDomain(ho_ClipImage, ho_ClipRegion, out ho_ClipImageReduced);
                 ho_ClipImage.Dispose();
                 HOperatorSet.PaintGray(ho_ClipImageReduced, input, out ho_ClipImage);
+                output.Dispose();
                 output = ho_ClipImage.CopyObj(1, -1);
             }
 
@@ -2216,6 +2234,10 @@ namespace Cytatec.Alg.XT2600
             HOperatorSet.Union1(contour2, out contour2Bound);
             HOperatorSet.FillUpShape(contour1Bound, out contour1, "area", 1, 999999);
             HOperatorSet.FillUpShape(contour2Bound, out contour2, "area", 1, 999999);
+            contour1Bound.Dispose();
+            contour1Bound = contour1;
+            contour2Bound.Dispose();
+            contour2Bound = contour2;
 
 
             // ************************ Polar Transfomation **********************

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using Cytatec.Algorithms.Imaging;
 using Xunit;
 using static VoidReferenceDetection.Tests.TestHost;
 
@@ -137,7 +139,7 @@ namespace VoidReferenceDetection.Tests
         }
 
         [Fact]
-        public void ASecondExecuteGivesTheSameMeasurements()
+        public void ASecondExecuteGivesTheSameMeasurementsAndFollowsNewExchangeData()
         {
             var algorithm = Algorithm(OneVoid(), SquareRoi.Concat(Rule1), new PointF(100, 100));
             var joint = algorithm.ExchangeData.InspectionItems.Single();
@@ -148,6 +150,17 @@ namespace VoidReferenceDetection.Tests
 
             Assert.Equal(first, joint.Measurements.Select(m => m.Value));
             Assert.Equal(1, joint.Value("Ausschuss_Rule_1"));
+
+            // More joints, and the first one elsewhere: the run takes the new count and positions.
+            algorithm.ExchangeData = new FrameInspectionData(OneVoid(), new List<IFrameInspectionItem>
+            {
+                new FrameInspectionItem("J1", new PointF(40, 40)), new FrameInspectionItem("J2", new PointF(100, 100)),
+            });
+            algorithm.Execute();
+
+            var joints = algorithm.ExchangeData.InspectionItems.ToArray();
+            Assert.Equal(0, joints[0].Value("Ausschuss_Rule_1"));
+            Assert.Equal(1, joints[1].Value("Ausschuss_Rule_1"));
         }
     }
 }
