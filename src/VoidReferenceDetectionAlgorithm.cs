@@ -850,12 +850,11 @@ namespace Cytatec.Alg.XT2600
                     genROI(CadY[k], CadX[k], out ROIs[k], k);
 
                     //subtract exclusion window
-                    HObject tmpROI = ROIs[k].CopyObj(1, -1);
+                    HObject tmpROI;
                     if (ho_measExclRegions[k] != null)
-                    {
-                        tmpROI.Dispose();
                         HOperatorSet.Difference(ROIs[k], ho_measExclRegions[k], out tmpROI);
-                    }
+                    else
+                        tmpROI = ROIs[k].CopyObj(1, -1);
                     // Each joint's exclusion region is used only once, so it is released here.
                     ho_measExclRegions[k].Dispose();
 
