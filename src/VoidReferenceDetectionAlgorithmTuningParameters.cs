@@ -13,19 +13,17 @@ namespace Cytatec.Alg.XT2600
     public class VoidReferenceDetectionAlgorithmTuningParameters : ITuningParameters
     {
         /// <summary>
-        /// The window arrays in the constructor have length 9 and are indexed up to this count, so
-        /// the two must stay equal.
+        /// Sizes the window arrays in the constructor and the window block of the list.
         /// </summary>
         private const uint num_wins = 9;
 
         /// <summary>
-        /// PolyXExcl and PolyYExcl have length 20 and must match this count.
+        /// Sizes PolyXExcl and PolyYExcl and the exclusion point block of the list.
         /// </summary>
         private const uint num_pts_excl = 20;
 
         /// <summary>
-        /// PolyX and PolyY have length 120 and are read up to this count in both loops, so the two
-        /// must stay equal.
+        /// Sizes PolyX and PolyY and the outline point block of the list.
         /// </summary>
         private const uint num_pts = 120;
 
@@ -322,12 +320,12 @@ namespace Cytatec.Alg.XT2600
             PolyScaleY = new TuningDoubleParameter("PolySgoncaleY", 1.0, 0.8, 1.2, 0.005);
 
             //window exclusions
-            mWCentersX = new TuningDoubleParameter[9];
-            mWCentersY = new TuningDoubleParameter[9];
-            mWLenghts1 = new TuningDoubleParameter[9];
-            mWLenghts2 = new TuningDoubleParameter[9];
-            mWAngles = new TuningDoubleParameter[9];
-            mWRectSmooths = new TuningDoubleParameter[9];
+            mWCentersX = new TuningDoubleParameter[num_wins];
+            mWCentersY = new TuningDoubleParameter[num_wins];
+            mWLenghts1 = new TuningDoubleParameter[num_wins];
+            mWLenghts2 = new TuningDoubleParameter[num_wins];
+            mWAngles = new TuningDoubleParameter[num_wins];
+            mWRectSmooths = new TuningDoubleParameter[num_wins];
 
             for (uint i = 0; i < num_wins; i++)
             {
@@ -358,8 +356,8 @@ namespace Cytatec.Alg.XT2600
 
             //num  pts is always 120
 
-            PolyX = new TuningDoubleParameter[120];
-            PolyY = new TuningDoubleParameter[120];
+            PolyX = new TuningDoubleParameter[num_pts];
+            PolyY = new TuningDoubleParameter[num_pts];
 
             //limits are +/- 4000
 
@@ -371,8 +369,8 @@ namespace Cytatec.Alg.XT2600
             }
 
 
-            PolyXExcl = new TuningDoubleParameter[20];
-            PolyYExcl = new TuningDoubleParameter[20];
+            PolyXExcl = new TuningDoubleParameter[num_pts_excl];
+            PolyYExcl = new TuningDoubleParameter[num_pts_excl];
 
             for (uint i = 0; i < num_pts_excl; i++)
             {

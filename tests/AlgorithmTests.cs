@@ -10,7 +10,7 @@ using static VoidReferenceDetection.Tests.TestHost;
 
 namespace VoidReferenceDetection.Tests
 {
-    /// <summary>One test a job of the plug-in, as the host uses it.</summary>
+    /// <summary>What the host does with the plug-in: run it, read the measurements, draw the overlays.</summary>
     public class AlgorithmTests
     {
         [Fact]
