@@ -765,12 +765,12 @@ namespace Cytatec.Alg.XT2600
                 }
             }
             #endregion
-            HTuple hv_dummy = new HTuple(), hv_Type = new HTuple(), m_output = new HTuple();
-            HObject ho_temp = null, ho_temp2 = null;
-            HOperatorSet.GenEmptyObj(out ho_temp);
+            HTuple hv_dummy = new HTuple(), hv_Type = new HTuple(), hv_greatestContrastIndex = new HTuple();
+            HObject ho_voidClusters = null, ho_temp2 = null;
+            HOperatorSet.GenEmptyObj(out ho_voidClusters);
             HOperatorSet.GenEmptyObj(out ho_temp2);
 
-            HObject ho_KantenFilter = this.Image.CopyObj(1, -1);
+            HObject ho_voidSourceImage = this.Image.CopyObj(1, -1);
             HObject[] ho_measExclRegions = new HObject[JointCount];
 
             for (int cnt = 0; cnt < JointCount; cnt++)
@@ -805,8 +805,8 @@ namespace Cytatec.Alg.XT2600
             // detection. UFO detection and contrast measurement still read the unclipped image.
             if (!this.TuningParameters.UseRawImage.Value)
             {
-                ho_KantenFilter.Dispose();
-                ho_KantenFilter = ClipGrayvalues(this.Image, 32000);
+                ho_voidSourceImage.Dispose();
+                ho_voidSourceImage = ClipGrayvalues(this.Image, 32000);
             }
 
             HObject ho_voidImage, ho_voidImageSmooth, ho_GrassRegions;
@@ -835,8 +835,7 @@ namespace Cytatec.Alg.XT2600
             {
                 IFrameInspectionItem item = ExchangeData.InspectionItems.ElementAt(k);
 
-                var measurements = new MeasurementCollection();
-                measurements = item.Measurements;
+                var measurements = item.Measurements;
                 // Zero UFO values are added for every joint before anything can skip or fail it.
                 measurements.Add(new MeasurementItem(NumUFO, 0));
                 measurements.Add(new MeasurementItem(GreatestUFO, 0));
@@ -869,13 +868,13 @@ namespace Cytatec.Alg.XT2600
                     }
 
                     ho_voidImage.Dispose();
-                    HOperatorSet.ReduceDomain(ho_KantenFilter, tmpROI, out ho_voidImage);
+                    HOperatorSet.ReduceDomain(ho_voidSourceImage, tmpROI, out ho_voidImage);
                     ho_voidImageSmooth.Dispose();
-                    HObject ho_huh;
+                    HObject ho_smoothImage;
                     // The whole clipped image is smoothed first, then limited to the ROI.
-                    HOperatorSet.SmoothImage(ho_KantenFilter, out ho_huh, "shen", this.TuningParameters.FilterVoid.Value);
-                    HOperatorSet.ReduceDomain(ho_huh, tmpROI, out ho_voidImageSmooth);
-                    ho_huh.Dispose();
+                    HOperatorSet.SmoothImage(ho_voidSourceImage, out ho_smoothImage, "shen", this.TuningParameters.FilterVoid.Value);
+                    HOperatorSet.ReduceDomain(ho_smoothImage, tmpROI, out ho_voidImageSmooth);
+                    ho_smoothImage.Dispose();
 
                     // A resolution of 0 counts as 1, so areas then stay in pixels.
                     double r_res = this.ExchangeData.Frame.Infos.ResolutionX == 0 ? 1 : this.ExchangeData.Frame.Infos.ResolutionX;
@@ -890,13 +889,13 @@ namespace Cytatec.Alg.XT2600
 
                     HObject newRef, newRefSmooth;
                     HOperatorSet.ReduceDomain(this.Image, tmpROI, out newRef);
-                    HOperatorSet.SmoothImage(newRef, out ho_huh, "shen", this.TuningParameters.FilterUFO.Value);
-                    HOperatorSet.ReduceDomain(ho_huh, tmpROI, out newRefSmooth);
-                    ho_huh.Dispose();
+                    HOperatorSet.SmoothImage(newRef, out ho_smoothImage, "shen", this.TuningParameters.FilterUFO.Value);
+                    HOperatorSet.ReduceDomain(ho_smoothImage, tmpROI, out newRefSmooth);
+                    ho_smoothImage.Dispose();
 
                     // UFO candidates are pixels brighter than the smoothed ROI by more than
                     // DetectDynamicThresholdUFO. This path uses the unclipped image.
-                    HOperatorSet.DynThreshold(newRef, newRefSmooth, out ho_resultGrass, new HTuple(this.TuningParameters.DetectDynamicThresholdUFO.Value), "light");
+                    HOperatorSet.DynThreshold(newRef, newRefSmooth, out ho_resultGrass, this.TuningParameters.DetectDynamicThresholdUFO.Value, "light");
                     newRef.Dispose();
                     newRefSmooth.Dispose();
                     // A radius of 0 keeps thin bright structures.
@@ -923,11 +922,11 @@ namespace Cytatec.Alg.XT2600
                         measurements.Add(new MeasurementItem(TotalUFO, areas.TupleSum().D / (pxl_per_mm * pxl_per_mm)));
                         // The sort is ascending, so the last index is the UFO with the highest
                         // contrast. Its area is the one reported with it.
-                        m_output = contrastsPercent.TupleSortIndex();
-                        m_output = m_output[m_output.Length - 1];
+                        hv_greatestContrastIndex = contrastsPercent.TupleSortIndex();
+                        hv_greatestContrastIndex = hv_greatestContrastIndex[hv_greatestContrastIndex.Length - 1];
 
-                        measurements.Add(new MeasurementItem(GreatestContrastUFO, contrastsPercent[(int)m_output].D));
-                        measurements.Add(new MeasurementItem(AreaGreatestContrastUFO, areas[(int)m_output].D / (pxl_per_mm * pxl_per_mm)));
+                        measurements.Add(new MeasurementItem(GreatestContrastUFO, contrastsPercent[(int)hv_greatestContrastIndex].D));
+                        measurements.Add(new MeasurementItem(AreaGreatestContrastUFO, areas[(int)hv_greatestContrastIndex].D / (pxl_per_mm * pxl_per_mm)));
 
                     }
                     ho_resultGrass.Dispose();
@@ -936,7 +935,7 @@ namespace Cytatec.Alg.XT2600
                     // Void candidates are pixels darker than their Shen-smoothed surroundings by
                     // more than DetectDynamicThreshold.
                     HOperatorSet.DynThreshold(ho_voidImage, ho_voidImageSmooth, out ho_resultGrass,
-                        new HTuple(this.TuningParameters.DetectDynamicThreshold.Value), "dark");
+                        this.TuningParameters.DetectDynamicThreshold.Value, "dark");
 
                     #region first void algo
                     HObject RegOpen, RegClosed;
@@ -1070,18 +1069,18 @@ namespace Cytatec.Alg.XT2600
                     }
                     // The union and the new split merge accepted voids that overlap after filling.
                     HOperatorSet.Connection(ho_temp2, out ho_temp2);
-                    ho_temp.Dispose();
+                    ho_voidClusters.Dispose();
 
                     // The connection distance is entered in mm and converted to pixels. For
                     // example, 0.1 mm at 50 px/mm is 5 px. Voids closer than that are measured as
                     // one cluster.
-                    RegionManipulation.ConnectRegionsByDistance(ho_temp2, this.TuningParameters.ConnectNeighboringVoids.Value * pxl_per_mm, this.ExchangeData.Frame.Width, this.ExchangeData.Frame.Height, out ho_temp);
-                    HTuple areas1 = new HTuple(), contrastsPercent1 = new HTuple();
+                    RegionManipulation.ConnectRegionsByDistance(ho_temp2, this.TuningParameters.ConnectNeighboringVoids.Value * pxl_per_mm, this.ExchangeData.Frame.Width, this.ExchangeData.Frame.Height, out ho_voidClusters);
+                    HTuple clusterAreas = new HTuple(), clusterContrastsPercent = new HTuple();
 
-                    getMeasurements(ho_temp, out areas1, out contrastsPercent1);
+                    getMeasurements(ho_voidClusters, out clusterAreas, out clusterContrastsPercent);
                     for (int i1 = 0; i1 < this.TuningParameters.AreaThresh.GetLength(0); i1++)
                     {
-                        bool flagg = false;
+                        bool ruleFired = false;
                         int number = 0;
                         double greatestVoid = 0, totalVoid = 0;
                         double greatestContrast = 0, areaGreatestContrast = 0;
@@ -1094,24 +1093,24 @@ namespace Cytatec.Alg.XT2600
                             // Area and environment limits are entered in sqmm and converted to
                             // pixels. For example, 0.04 sqmm at 50 px/mm is 100 px². Contrast
                             // limits stay in percent.
-                            flagg = checkRule(this.TuningParameters.AreaThreshLo[i1].Value * pxl_per_mm * pxl_per_mm,
+                            ruleFired = checkRule(this.TuningParameters.AreaThreshLo[i1].Value * pxl_per_mm * pxl_per_mm,
                                 this.TuningParameters.AreaThresh[i1].Value * pxl_per_mm * pxl_per_mm,
                                 this.TuningParameters.ContrastThreshLo[i1].Value,
                                 this.TuningParameters.ContrastThresh[i1].Value,
                                 this.TuningParameters.EnvironmentThresh[i1].Value * pxl_per_mm * pxl_per_mm,
                                  (int)this.TuningParameters.NumCasesThresh[i1].Value,
-                                ho_temp, areas1, contrastsPercent1, tmpROI,
+                                ho_voidClusters, clusterAreas, clusterContrastsPercent, tmpROI,
                                 out ho_temp2, out number, out greatestVoid, out totalVoid, out greatestContrast, out areaGreatestContrast,
                                 out MeasurementDrawVoids[k][i1]);
                             // Reject regions are stored only when the rule fires. The drawn
                             // measurement regions are replaced on every active rule.
-                            if (flagg)
+                            if (ruleFired)
                             {
                                 RejectVoids[k][i1].Dispose();
                                 RejectVoids[k][i1] = ho_temp2.CopyObj(1, -1);
                             }
                         }
-                        measurements.Add(new MeasurementItem(Defect[i1], flagg ? 1 : 0));
+                        measurements.Add(new MeasurementItem(Defect[i1], ruleFired ? 1 : 0));
                         measurements.Add(new MeasurementItem(NumVoids[i1], number));
                         measurements.Add(new MeasurementItem(GreatestVoid[i1], greatestVoid / (pxl_per_mm * pxl_per_mm)));
                         measurements.Add(new MeasurementItem(TotalVoid[i1], totalVoid / (pxl_per_mm * pxl_per_mm)));
@@ -1119,7 +1118,7 @@ namespace Cytatec.Alg.XT2600
                         measurements.Add(new MeasurementItem(AreaGreatestContrast[i1], areaGreatestContrast / (pxl_per_mm * pxl_per_mm)));
 
                     }
-                    ho_temp.Dispose();
+                    ho_voidClusters.Dispose();
                     ho_temp2.Dispose();
                     closedRegion.Dispose();
                     ho_voidImage.Dispose();
@@ -1145,7 +1144,7 @@ namespace Cytatec.Alg.XT2600
                 }
 
             }//k, Joints
-            ho_KantenFilter.Dispose();
+            ho_voidSourceImage.Dispose();
             if (exceptions != null)
                 throw exceptions;
 
