@@ -521,7 +521,7 @@ namespace Cytatec.Alg.XT2600
         /// </summary>
         private void genExclWins(HTuple RCent, HTuple CCent, int i)
         {
-            HTuple R1 = new HTuple();
+            HTuple dummy = new HTuple();
             HObject cont = null, conttransf = null;
             HObject cont_reun = null;
             HOperatorSet.GenEmptyObj(out cont);
@@ -563,38 +563,38 @@ namespace Cytatec.Alg.XT2600
                         {
                             this.TuningParameters.mWRectSmooths[w].Value++;
                         }
-                        HTuple trans1 = new HTuple();
-                        HTuple trans2 = new HTuple();
-                        HTuple trans = new HTuple();
-                        HOperatorSet.HomMat2dIdentity(out trans2);
-                        HOperatorSet.HomMat2dRotate(trans2, -(Math.PI * this.TuningParameters.mWAngles[w].Value) / 180,
+                        HTuple homMat2DRestore = new HTuple();
+                        HTuple homMat2DAlign = new HTuple();
+                        HTuple homMat2DHalfTurn = new HTuple();
+                        HOperatorSet.HomMat2dIdentity(out homMat2DAlign);
+                        HOperatorSet.HomMat2dRotate(homMat2DAlign, -(Math.PI * this.TuningParameters.mWAngles[w].Value) / 180,
                             RCent + (height - 1) * this.TuningParameters.mWCentersY[w].Value / 100,
-                   CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100, out trans2);
-                        HOperatorSet.HomMat2dIdentity(out trans1);
-                        HOperatorSet.HomMat2dRotate(trans1, (Math.PI * this.TuningParameters.mWAngles[w].Value) / 180,
+                   CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100, out homMat2DAlign);
+                        HOperatorSet.HomMat2dIdentity(out homMat2DRestore);
+                        HOperatorSet.HomMat2dRotate(homMat2DRestore, (Math.PI * this.TuningParameters.mWAngles[w].Value) / 180,
                             RCent + (height - 1) * this.TuningParameters.mWCentersY[w].Value / 100,
-                   CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100, out trans1);
+                   CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100, out homMat2DRestore);
                         cont.Dispose();
                         HOperatorSet.GenContourRegionXld(measWins[i][w], out cont, "border");
                         conttransf.Dispose();
                         // Rotating by minus the angle aligns the window with the image axes before
                         // cutting.
-                        HOperatorSet.AffineTransContourXld(cont, out conttransf, trans2);
+                        HOperatorSet.AffineTransContourXld(cont, out conttransf, homMat2DAlign);
                         cont.Dispose();
-                        HTuple ptr;
-                        HOperatorSet.GetImagePointer1(this.Image, out R1, out R1, out R1, out ptr);
+                        HTuple imageHeight;
+                        HOperatorSet.GetImagePointer1(this.Image, out dummy, out dummy, out dummy, out imageHeight);
                         // Keeps the part of the aligned outline left of the window's centre
                         // column.
-                        HOperatorSet.ClipContoursXld(conttransf, out cont, 0, 0, ptr - 1, CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100);
+                        HOperatorSet.ClipContoursXld(conttransf, out cont, 0, 0, imageHeight - 1, CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100);
                         conttransf.Dispose();
                         HOperatorSet.SmoothContoursXld(cont, out conttransf, this.TuningParameters.mWRectSmooths[w].Value);
-                        HOperatorSet.HomMat2dIdentity(out trans);
+                        HOperatorSet.HomMat2dIdentity(out homMat2DHalfTurn);
                         // A half-turn about the centre yields the point mirror of the smoothed
                         // half, so both halves get the same rounding.
-                        HOperatorSet.HomMat2dRotate(trans, -Math.PI, RCent + (height - 1) * this.TuningParameters.mWCentersY[w].Value / 100,
-            CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100, out trans);
+                        HOperatorSet.HomMat2dRotate(homMat2DHalfTurn, -Math.PI, RCent + (height - 1) * this.TuningParameters.mWCentersY[w].Value / 100,
+            CCent + (width - 1) * this.TuningParameters.mWCentersX[w].Value / 100, out homMat2DHalfTurn);
                         cont.Dispose();
-                        HOperatorSet.AffineTransContourXld(conttransf, out cont, trans);
+                        HOperatorSet.AffineTransContourXld(conttransf, out cont, homMat2DHalfTurn);
                         cont_reun.Dispose();
                         HOperatorSet.ConcatObj(cont, conttransf, out cont_reun);
                         conttransf.Dispose();
@@ -604,7 +604,7 @@ namespace Cytatec.Alg.XT2600
                         cont.Dispose();
                         // Rotating back by the angle restores the window's orientation before it
                         // is turned into a filled region.
-                        HOperatorSet.AffineTransContourXld(conttransf, out cont, trans1);
+                        HOperatorSet.AffineTransContourXld(conttransf, out cont, homMat2DRestore);
                         measWins[i][w].Dispose();
                         HOperatorSet.GenRegionContourXld(cont, out measWins[i][w], "filled");
                     }
@@ -1159,15 +1159,14 @@ namespace Cytatec.Alg.XT2600
         /// </summary>
         private void getSharpVoids(HObject voids_in, HObject localimg, double m, int idx, out HObject voids)
         {
-            HOperatorSet.GenEmptyObj(out voids);
             voids = voids_in.CopyObj(1, -1);
-            HObject grad, voidsTMP = null, temp3 = null, temp4 = null;
+            HObject grad, voidsTMP = null, temp3 = null, holes = null;
             HOperatorSet.GenEmptyObj(out grad);
             HOperatorSet.GenEmptyObj(out voidsTMP);
             HOperatorSet.GenEmptyObj(out temp3);
-            HOperatorSet.GenEmptyObj(out temp4);
+            HOperatorSet.GenEmptyObj(out holes);
 
-            HTuple area = new HTuple(), temp2 = new HTuple(), row = new HTuple(), mINVALUE = new HTuple();
+            HTuple area = new HTuple(), strongArea = new HTuple(), row = new HTuple(), outlineMatch = new HTuple();
 
             // The check runs only when a minimum strength is set and the window size is above its
             // minimum.
@@ -1192,8 +1191,8 @@ namespace Cytatec.Alg.XT2600
                 HOperatorSet.Union1(voids, out voidsTMP);
                 temp3.Dispose();
                 HOperatorSet.FillUp(voidsTMP, out temp3);
-                temp4.Dispose();
-                HOperatorSet.Difference(temp3, voidsTMP, out temp4);//Löcher, die das FillUp auffüllte
+                holes.Dispose();
+                HOperatorSet.Difference(temp3, voidsTMP, out holes);//Löcher, die das FillUp auffüllte
                 temp3.Dispose();
                 // Each connected piece of the inner outline is judged on its own. Outer outlines
                 // and hole outlines are usually separate pieces.
@@ -1208,17 +1207,17 @@ namespace Cytatec.Alg.XT2600
                     grad.Dispose();
                     HOperatorSet.Intersection(voidsTMP, MinGradientBoundary[idx], out grad);
                     HOperatorSet.AreaCenter(voidsTMP, out area, out row, out row);
-                    HOperatorSet.AreaCenter(grad, out temp2, out row, out row);
+                    HOperatorSet.AreaCenter(grad, out strongArea, out row, out row);
                     // Pieces without pixels are skipped.
                     if (area.Length < 1 || area.D < 1)
                         continue;
                     HOperatorSet.TupleReal(area, out area);
-                    HOperatorSet.TupleReal(temp2, out temp2);
+                    HOperatorSet.TupleReal(strongArea, out strongArea);
                     // The result is the fraction of outline pixels on strong deviation. For
                     // example, 150 of 200 gives 0.75, which passes a VoidGradientMatch of 0.7.
-                    HOperatorSet.TupleDiv(temp2, area, out mINVALUE);
+                    HOperatorSet.TupleDiv(strongArea, area, out outlineMatch);
 
-                    if (mINVALUE.D > this.TuningParameters.VoidGradientMatch.Value)
+                    if (outlineMatch.D > this.TuningParameters.VoidGradientMatch.Value)
                     {
                         grad.Dispose();
                         // Filling the accepted outline rebuilds the void from its edge. A hole's
@@ -1239,7 +1238,7 @@ namespace Cytatec.Alg.XT2600
                 temp3.Dispose();
                 // This subtracts the holes that were filled before the outline check, then splits
                 // the result back into separate voids.
-                HOperatorSet.Difference(grad, temp4, out temp3);
+                HOperatorSet.Difference(grad, holes, out temp3);
                 voids.Dispose();
                 HOperatorSet.Connection(temp3, out voids);
             }
@@ -1249,7 +1248,7 @@ namespace Cytatec.Alg.XT2600
             grad.Dispose();
             temp3.Dispose();
             voidsTMP.Dispose();
-            temp4.Dispose();
+            holes.Dispose();
         }
         /// <summary>
         /// Contrast per region is 100 × (ring − inside) / (ring + inside), using mean gray values
