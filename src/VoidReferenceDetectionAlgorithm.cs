@@ -1296,8 +1296,8 @@ namespace Cytatec.Alg.XT2600
             HOperatorSet.GenEmptyObj(out measDrawRegions);
             numVoids = 0;
             greatestVoid = totalVoid = greatestContrast = areaGreatestContrast = 0;
-            HTuple temp_areas = new HTuple(), temp_indicesAreasRuleApplied = new HTuple();
-            HTuple rowsDump = new HTuple();
+            HTuple temp_areas = new HTuple(), temp_contrasts = new HTuple();
+            HTuple sortIndices = new HTuple();
             if (indicesRuleApplied.Length > 0)
             {
 
@@ -1307,15 +1307,15 @@ namespace Cytatec.Alg.XT2600
                 greatestVoid = temp_areas.TupleMax().D;
                 totalVoid = temp_areas.TupleSum().D;
 
-                temp_indicesAreasRuleApplied = contrasts.TupleSelect(indicesRuleApplied - 1);
+                temp_contrasts = contrasts.TupleSelect(indicesRuleApplied - 1);
                 // The sort is ascending, so the last index is the matching void with the largest
                 // signed contrast.
-                HOperatorSet.TupleSortIndex(temp_indicesAreasRuleApplied, out rowsDump);
-                rowsDump = rowsDump[rowsDump.Length - 1];
+                HOperatorSet.TupleSortIndex(temp_contrasts, out sortIndices);
+                sortIndices = sortIndices[sortIndices.Length - 1];
 
-                greatestContrast = temp_indicesAreasRuleApplied[(int)rowsDump.D].D;
+                greatestContrast = temp_contrasts[(int)sortIndices.D].D;
 
-                areaGreatestContrast = temp_areas[(int)rowsDump.D].D;
+                areaGreatestContrast = temp_areas[(int)sortIndices.D].D;
                 HOperatorSet.SelectObj(voids, out measDrawRegions, indicesRuleApplied);
             }
         }
@@ -1365,7 +1365,7 @@ namespace Cytatec.Alg.XT2600
                     HOperatorSet.GenEmptyObj(out tmpImEnvAr);
                     HOperatorSet.GenEmptyObj(out tmpRegionEnvAr);
                     HOperatorSet.GenEmptyObj(out tmpRegionEnvArSel);
-                    HTuple indices = new HTuple(), rows = new HTuple(), columns = new HTuple(), dummy = new HTuple();
+                    HTuple indices = new HTuple(), rows = new HTuple(), columns = new HTuple(), ones = new HTuple();
 
                     HOperatorSet.SelectObj(region, out tmpRegionEnvArSel, indicesRuleApplied);
                     temp_area = areas.TupleSelect(indicesRuleApplied - 1);
@@ -1378,10 +1378,10 @@ namespace Cytatec.Alg.XT2600
                     // centroids inside the ROI domain take part.
                     HOperatorSet.GenImageConst(out tmpImEnvAr, "real", ExchangeData.Frame.Width, ExchangeData.Frame.Height);
                     HOperatorSet.ReduceDomain(tmpImEnvAr, roi, out tmpImEnvAr);
-                    HOperatorSet.TupleGenConst(rows.Length, 1.0, out dummy);
+                    HOperatorSet.TupleGenConst(rows.Length, 1.0, out ones);
                     // Each matching void adds a 1 at its centroid on an image that is otherwise
                     // zero. Two centroids on the same pixel therefore count once.
-                    HOperatorSet.SetGrayval(tmpImEnvAr, rows, columns, dummy);
+                    HOperatorSet.SetGrayval(tmpImEnvAr, rows, columns, ones);
                     // The square window's side is the rounded square root of the environment area.
                     // For example, an envArThresh of 400 px² gives a 20 x 20 window. An
                     // envArThresh of 2 px² rounds to a side of 1.
@@ -1390,11 +1390,11 @@ namespace Cytatec.Alg.XT2600
                     // Scaling the mean by the window size turns it into a count of void centroids
                     // inside each L x L window. For example, a mean of 0.0075 over a 20 x 20
                     // window is 3 centroids.
-                    HOperatorSet.ScaleImage(tmpImEnvAr, out tmpImEnvAr, (double)(lengthFilter * lengthFilter), 0);
+                    HOperatorSet.ScaleImage(tmpImEnvAr, out tmpImEnvAr, lengthFilter * lengthFilter, 0);
                     // Subtracting 0.5 keeps every window holding at least numCasesThresh
                     // centroids, despite rounding in the mean. For example, 3 cases gives a
                     // threshold of 2.5.
-                    HOperatorSet.Threshold(tmpImEnvAr, out tmpImEnvAr, ((double)numCasesThresh) - 0.5, 1e17);
+                    HOperatorSet.Threshold(tmpImEnvAr, out tmpImEnvAr, numCasesThresh - 0.5, 1e17);
                     HOperatorSet.Connection(tmpImEnvAr, out tmpImEnvAr);
 
                     if (tmpImEnvAr.CountObj() > 0)
