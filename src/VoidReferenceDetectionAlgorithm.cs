@@ -61,11 +61,11 @@ namespace Cytatec.Alg.XT2600
             // order is Y2, X2, Y1, X1, Y0, X0.
             var roiPoints = new TuningParameter[TuningParameters.PolyX.Length * 2];
 
-            int tmp = roiPoints.Length / 2;
-            for (int i = 0; i < tmp; i++)
+            int numPoints = roiPoints.Length / 2;
+            for (int i = 0; i < numPoints; i++)
             {
-                roiPoints[i * 2] = TuningParameters.PolyY[tmp - 1 - i];
-                roiPoints[(i * 2) + 1] = TuningParameters.PolyX[tmp - 1 - i];
+                roiPoints[i * 2] = TuningParameters.PolyY[numPoints - 1 - i];
+                roiPoints[(i * 2) + 1] = TuningParameters.PolyX[numPoints - 1 - i];
             }
 
             steps.Add(new TuningStep(this, "ROIPoints", roiPoints, GetDefineROIOverlays));
@@ -105,7 +105,7 @@ namespace Cytatec.Alg.XT2600
             for (int w = 0; w < this.TuningParameters.mWCentersX.Length; w++)
             {
                 int _w = w + 1;
-                TuningOverlaysGenerator drawWinc = () =>
+                TuningOverlaysGenerator drawWindow = () =>
                 {
                     return DrawWin(_w - 1);
                 };
@@ -113,15 +113,15 @@ namespace Cytatec.Alg.XT2600
                 steps.Add(new TuningStep(this, "ExclusionWindow" + _w.ToString(),
                                         new TuningParameter[] { this.TuningParameters.mWRectSmooths[w],
                     this.TuningParameters.mWAngles[w], this.TuningParameters.mWLenghts2[w], this.TuningParameters.mWLenghts1[w],
-                                           this.TuningParameters.mWCentersY[w],this.TuningParameters.mWCentersX[w]}, drawWinc));
+                                           this.TuningParameters.mWCentersY[w],this.TuningParameters.mWCentersX[w]}, drawWindow));
             }
 
             roiPoints = new TuningParameter[TuningParameters.PolyXExcl.Length * 2];
-            tmp = roiPoints.Length / 2;
-            for (int i = 0; i < tmp; i++)
+            numPoints = roiPoints.Length / 2;
+            for (int i = 0; i < numPoints; i++)
             {
-                roiPoints[i * 2] = TuningParameters.PolyYExcl[tmp - 1 - i];
-                roiPoints[(i * 2) + 1] = TuningParameters.PolyXExcl[tmp - 1 - i];
+                roiPoints[i * 2] = TuningParameters.PolyYExcl[numPoints - 1 - i];
+                roiPoints[(i * 2) + 1] = TuningParameters.PolyXExcl[numPoints - 1 - i];
             }
 
             steps.Add(new TuningStep(this, "ExclusionPoly", roiPoints, GetDefineExclOverlays));
@@ -374,7 +374,6 @@ namespace Cytatec.Alg.XT2600
             if (Hobj != null)
             {
                 Hobj.Dispose();
-                Hobj = null;
             }
         }
 
@@ -1531,80 +1530,80 @@ namespace Cytatec.Alg.XT2600
         /// <param name="output2">second clipped image</param>
         public static void AdaptMinMaxGrayLevel(HObject input1, HObject input2, out HObject output1, out HObject output2)
         {
-            HObject ho_ImageOne, ho_ImageTwo, ho_ValuesImage, ho_ImageOne_0;
-            HObject ho_ImageTwo_0, ho_RegionOne_3, ho_RegionTwo_0;
+            HObject ho_MinImageReduced, ho_MaxImageReduced, ho_ValuesRegion, ho_MinImage;
+            HObject ho_MaxImage, ho_BelowMinRegion, ho_AboveMaxRegion;
 
             HTuple hv_MaximumGrayValue, hv_MinimumGrayValue;
             HTuple hv_Min1, hv_Min2, hv_Max1, hv_Max2;
             HTuple hv_dummy;
 
-            HOperatorSet.GenEmptyObj(out ho_ImageOne);
-            HOperatorSet.GenEmptyObj(out ho_ImageTwo);
-            HOperatorSet.GenEmptyObj(out ho_ValuesImage);
-            HOperatorSet.GenEmptyObj(out ho_ImageOne_0);
-            HOperatorSet.GenEmptyObj(out ho_ImageTwo_0);
-            HOperatorSet.GenEmptyObj(out ho_RegionOne_3);
-            HOperatorSet.GenEmptyObj(out ho_RegionTwo_0);
+            HOperatorSet.GenEmptyObj(out ho_MinImageReduced);
+            HOperatorSet.GenEmptyObj(out ho_MaxImageReduced);
+            HOperatorSet.GenEmptyObj(out ho_ValuesRegion);
+            HOperatorSet.GenEmptyObj(out ho_MinImage);
+            HOperatorSet.GenEmptyObj(out ho_MaxImage);
+            HOperatorSet.GenEmptyObj(out ho_BelowMinRegion);
+            HOperatorSet.GenEmptyObj(out ho_AboveMaxRegion);
             HOperatorSet.GenEmptyObj(out output1);
             HOperatorSet.GenEmptyObj(out output2);
 
-            ho_ValuesImage.Dispose();
-            HOperatorSet.Threshold(input1, out ho_ValuesImage, 0, 65535);
+            ho_ValuesRegion.Dispose();
+            HOperatorSet.Threshold(input1, out ho_ValuesRegion, 0, 65535);
             // Both ranges are measured at the pixels of input1 that fall in 0..65535.
-            HOperatorSet.MinMaxGray(ho_ValuesImage, input1, 0, out hv_Min1, out hv_Max1, out hv_dummy);
-            HOperatorSet.MinMaxGray(ho_ValuesImage, input2, 0, out hv_Min2, out hv_Max2, out hv_dummy);
+            HOperatorSet.MinMaxGray(ho_ValuesRegion, input1, 0, out hv_Min1, out hv_Max1, out hv_dummy);
+            HOperatorSet.MinMaxGray(ho_ValuesRegion, input2, 0, out hv_Min2, out hv_Max2, out hv_dummy);
 
             // The common range is [max(min1, min2), min(max1, max2)]. For example, 10..200 and
             // 30..250 give 30..200. Values outside it are painted with the nearer bound.
             hv_MinimumGrayValue = hv_Min1.Clone();
-            if ((int)(new HTuple(hv_MinimumGrayValue.TupleLess(hv_Min2))) != 0)
+            if ((int)hv_MinimumGrayValue.TupleLess(hv_Min2) != 0)
             {
                 hv_MinimumGrayValue = hv_Min2.Clone();
             }
             hv_MaximumGrayValue = hv_Max1.Clone();
-            if ((int)(new HTuple(hv_MaximumGrayValue.TupleGreater(hv_Max2))) != 0)
+            if ((int)hv_MaximumGrayValue.TupleGreater(hv_Max2) != 0)
             {
                 hv_MaximumGrayValue = hv_Max2.Clone();
             }
 
 
-            ho_ImageOne_0.Dispose();
-            HOperatorSet.GenImageProto(input1, out ho_ImageOne_0, hv_MinimumGrayValue);
-            ho_ImageTwo_0.Dispose();
-            HOperatorSet.GenImageProto(input2, out ho_ImageTwo_0, hv_MaximumGrayValue);
-            ho_RegionOne_3.Dispose();
-            HOperatorSet.Threshold(input1, out ho_RegionOne_3, 0, hv_MinimumGrayValue);
-            ho_RegionTwo_0.Dispose();
-            HOperatorSet.Threshold(input1, out ho_RegionTwo_0, hv_MaximumGrayValue, 65535);
-            ho_ImageOne.Dispose();
-            HOperatorSet.ReduceDomain(ho_ImageOne_0, ho_RegionOne_3, out ho_ImageOne);
-            ho_ImageTwo.Dispose();
-            HOperatorSet.ReduceDomain(ho_ImageTwo_0, ho_RegionTwo_0, out ho_ImageTwo);
+            ho_MinImage.Dispose();
+            HOperatorSet.GenImageProto(input1, out ho_MinImage, hv_MinimumGrayValue);
+            ho_MaxImage.Dispose();
+            HOperatorSet.GenImageProto(input2, out ho_MaxImage, hv_MaximumGrayValue);
+            ho_BelowMinRegion.Dispose();
+            HOperatorSet.Threshold(input1, out ho_BelowMinRegion, 0, hv_MinimumGrayValue);
+            ho_AboveMaxRegion.Dispose();
+            HOperatorSet.Threshold(input1, out ho_AboveMaxRegion, hv_MaximumGrayValue, 65535);
+            ho_MinImageReduced.Dispose();
+            HOperatorSet.ReduceDomain(ho_MinImage, ho_BelowMinRegion, out ho_MinImageReduced);
+            ho_MaxImageReduced.Dispose();
+            HOperatorSet.ReduceDomain(ho_MaxImage, ho_AboveMaxRegion, out ho_MaxImageReduced);
             output1.Dispose();
             HOperatorSet.CopyObj(input1, out output1, 1, -1);
-            HOperatorSet.OverpaintGray(output1, ho_ImageOne);
-            HOperatorSet.OverpaintGray(output1, ho_ImageTwo);
+            HOperatorSet.OverpaintGray(output1, ho_MinImageReduced);
+            HOperatorSet.OverpaintGray(output1, ho_MaxImageReduced);
 
-            ho_RegionOne_3.Dispose();
-            HOperatorSet.Threshold(input2, out ho_RegionOne_3, 0, hv_MinimumGrayValue);
-            ho_RegionTwo_0.Dispose();
-            HOperatorSet.Threshold(input2, out ho_RegionTwo_0, hv_MaximumGrayValue, 65535);
-            ho_ImageOne.Dispose();
-            HOperatorSet.ReduceDomain(ho_ImageOne_0, ho_RegionOne_3, out ho_ImageOne);
-            ho_ImageTwo.Dispose();
-            HOperatorSet.ReduceDomain(ho_ImageTwo_0, ho_RegionTwo_0, out ho_ImageTwo);
+            ho_BelowMinRegion.Dispose();
+            HOperatorSet.Threshold(input2, out ho_BelowMinRegion, 0, hv_MinimumGrayValue);
+            ho_AboveMaxRegion.Dispose();
+            HOperatorSet.Threshold(input2, out ho_AboveMaxRegion, hv_MaximumGrayValue, 65535);
+            ho_MinImageReduced.Dispose();
+            HOperatorSet.ReduceDomain(ho_MinImage, ho_BelowMinRegion, out ho_MinImageReduced);
+            ho_MaxImageReduced.Dispose();
+            HOperatorSet.ReduceDomain(ho_MaxImage, ho_AboveMaxRegion, out ho_MaxImageReduced);
             output2.Dispose();
             HOperatorSet.CopyObj(input2, out output2, 1, -1);
-            HOperatorSet.OverpaintGray(output2, ho_ImageOne);
-            HOperatorSet.OverpaintGray(output2, ho_ImageTwo);
+            HOperatorSet.OverpaintGray(output2, ho_MinImageReduced);
+            HOperatorSet.OverpaintGray(output2, ho_MaxImageReduced);
 
-            ho_ImageOne.Dispose();
-            ho_ImageTwo.Dispose();
-            ho_ValuesImage.Dispose();
-            ho_ImageOne_0.Dispose();
-            ho_ImageTwo_0.Dispose();
-            ho_RegionOne_3.Dispose();
-            ho_RegionTwo_0.Dispose();
+            ho_MinImageReduced.Dispose();
+            ho_MaxImageReduced.Dispose();
+            ho_ValuesRegion.Dispose();
+            ho_MinImage.Dispose();
+            ho_MaxImage.Dispose();
+            ho_BelowMinRegion.Dispose();
+            ho_AboveMaxRegion.Dispose();
 
             return;
         }
@@ -1656,7 +1655,7 @@ namespace Cytatec.Alg.XT2600
             // Starting from 0 against -1 forces at least one growth step.
             hv_AreaSum = 0;
             hv_LastAreaSum = -1;
-            while ((int)(new HTuple(hv_AreaSum.TupleGreater(hv_LastAreaSum))) != 0)
+            while ((int)hv_AreaSum.TupleGreater(hv_LastAreaSum) != 0)
             {
                 hv_LastAreaSum = hv_AreaSum.Clone();
 
@@ -2074,16 +2073,16 @@ namespace Cytatec.Alg.XT2600
             if (lengthArray != function2.Length) return -1.1f;
             HTuple datVal1 = new HTuple(), datVal2 = new HTuple(), processedVal;
             HTuple temp_Val1 = new HTuple(function1), temp_Val2 = new HTuple(function2), temp_one = new HTuple(1.0);
-            HTuple val1_1 = new HTuple(), val2 = new HTuple(), dif = new HTuple(), resultFunc = new HTuple();
+            HTuple val1 = new HTuple(), val2 = new HTuple(), dif = new HTuple(), resultFunc = new HTuple();
             for (int i = 0; i < lengthArray; i++)
             {
                 HOperatorSet.TupleSelect(temp_Val1, i, out datVal1);//Wert des zu untersuchenden X pos. Wert einer Zeile (Radiusverschiebungsmaß zum Mittelpunkt)
                 HOperatorSet.TupleSelect(temp_Val2, i, out datVal2);
-                HOperatorSet.TupleReal(datVal1, out val1_1);
+                HOperatorSet.TupleReal(datVal1, out val1);
                 HOperatorSet.TupleReal(datVal2, out val2);
-                if (val1_1.D == 0)
+                if (val1.D == 0)
                     continue;
-                HOperatorSet.TupleDiv(val2, val1_1, out dif);
+                HOperatorSet.TupleDiv(val2, val1, out dif);
 
                 if (dif > 1)
                     HOperatorSet.TupleSub(dif, temp_one, out processedVal);
@@ -2093,10 +2092,10 @@ namespace Cytatec.Alg.XT2600
                 HOperatorSet.TupleConcat(resultFunc, processedVal, out resultFunc);
             }
 
-            HTuple meanFunction;
-            HOperatorSet.TupleMedian(resultFunc, out meanFunction);
+            HTuple medianFunction;
+            HOperatorSet.TupleMedian(resultFunc, out medianFunction);
 
-            return (float)meanFunction.D;
+            return (float)medianFunction.D;
         }
         /// <summary>
         /// This averages (a − b)² / (a + b) over all samples.
@@ -2111,7 +2110,7 @@ namespace Cytatec.Alg.XT2600
             {
                 double val_1 = function1[i],
                      val_2 = function2[i];
-                dif = (Math.Pow((double)(val_1 - val_2), 2) / (val_1 + val_2));
+                dif = (Math.Pow(val_1 - val_2, 2) / (val_1 + val_2));
                 retFunction += dif;
             }
             return (float)retFunction / lengthArray;
@@ -2143,14 +2142,14 @@ namespace Cytatec.Alg.XT2600
             if (lengthArray != function2.Length) return -1.1f;
             HTuple datVal1 = new HTuple(), datVal2 = new HTuple(), processedVal;
             HTuple temp_Val1 = new HTuple(function1), temp_Val2 = new HTuple(function2);
-            HTuple val1_1 = new HTuple(), val2 = new HTuple(), dif = new HTuple(), resultFunc = new HTuple();
+            HTuple val1 = new HTuple(), val2 = new HTuple(), dif = new HTuple(), resultFunc = new HTuple();
             for (int i = 0; i < lengthArray; i++)
             {
                 HOperatorSet.TupleSelect(temp_Val1, i, out datVal1);//Wert des zu untersuchenden X pos. Wert einer Zeile (Radiusverschiebungsmaß zum Mittelpunkt)
                 HOperatorSet.TupleSelect(temp_Val2, i, out datVal2);
-                HOperatorSet.TupleReal(datVal1, out val1_1);
+                HOperatorSet.TupleReal(datVal1, out val1);
                 HOperatorSet.TupleReal(datVal2, out val2);
-                if (val1_1.D == 0)
+                if (val1.D == 0)
                     continue;
                 HOperatorSet.TupleSub(datVal1, datVal2, out dif);
                 HOperatorSet.TupleAbs(dif, out processedVal);
@@ -2160,10 +2159,10 @@ namespace Cytatec.Alg.XT2600
                 HOperatorSet.TupleConcat(resultFunc, processedVal, out resultFunc);
             }
 
-            HTuple meanFunction;
-            HOperatorSet.TupleMedian(resultFunc, out meanFunction);
+            HTuple medianFunction;
+            HOperatorSet.TupleMedian(resultFunc, out medianFunction);
 
-            return (float)meanFunction.D;
+            return (float)medianFunction.D;
 
 
         }
@@ -2215,12 +2214,12 @@ namespace Cytatec.Alg.XT2600
         private float computeContourDistance(HObject contour1, HObject contour2, FunctionDistanceType DistanceMeasureFunction)
         {
             HObject contour1Bound, contour2Bound, ho_Cross, ho_ContourTmp1, ho_ContourTmp2;
-            HObject ho_RegionRaw, ho_ContourRefZoomPolar, ho_BoundaryPolar1, ho_BoundaryPolar2;
+            HObject ho_RegionPolar1, ho_RegionPolar2, ho_BoundaryPolar1, ho_BoundaryPolar2;
             HOperatorSet.GenEmptyObj(out contour1Bound);
             HOperatorSet.GenEmptyObj(out contour2Bound);
             HOperatorSet.GenEmptyObj(out ho_ContourTmp2);
-            HOperatorSet.GenEmptyObj(out ho_RegionRaw);
-            HOperatorSet.GenEmptyObj(out ho_ContourRefZoomPolar);
+            HOperatorSet.GenEmptyObj(out ho_RegionPolar1);
+            HOperatorSet.GenEmptyObj(out ho_RegionPolar2);
             HOperatorSet.GenEmptyObj(out ho_BoundaryPolar1);
             HOperatorSet.GenEmptyObj(out ho_BoundaryPolar2);
 
@@ -2247,10 +2246,10 @@ namespace Cytatec.Alg.XT2600
 
             // Polar mapping about each region's own centroid: 320 angle samples over a full turn,
             // and radii 0..100 px spread over 256 rows.
-            HOperatorSet.PolarTransRegion(contour1Bound, out ho_RegionRaw, hv_Row, hv_Column, 0,
+            HOperatorSet.PolarTransRegion(contour1Bound, out ho_RegionPolar1, hv_Row, hv_Column, 0,
                                                       6.28319, 0, 100, 320, 256, "nearest_neighbor");
 
-            HOperatorSet.PolarTransRegion(contour2Bound, out ho_ContourRefZoomPolar, hv_Row2, hv_Column2, 0, 6.28319, 0,
+            HOperatorSet.PolarTransRegion(contour2Bound, out ho_RegionPolar2, hv_Row2, hv_Column2, 0, 6.28319, 0,
                                100, 320, 256, "nearest_neighbor");
 
             contour1Bound.Dispose();
@@ -2259,19 +2258,19 @@ namespace Cytatec.Alg.XT2600
             // region has no edge.
             HOperatorSet.GenRegionLine(out ho_Cross, 0, 0, 1, 1000);
             contour2Bound.Dispose();
-            HOperatorSet.Union2(ho_Cross, ho_RegionRaw, out ho_ContourTmp1);
+            HOperatorSet.Union2(ho_Cross, ho_RegionPolar1, out ho_ContourTmp1);
             ho_ContourTmp2.Dispose();
-            HOperatorSet.Union2(ho_Cross, ho_ContourRefZoomPolar, out ho_ContourTmp2);
+            HOperatorSet.Union2(ho_Cross, ho_RegionPolar2, out ho_ContourTmp2);
 
             HTuple mapAngleImage, mapAngleImageRotated;
             HOperatorSet.HomMat2dIdentity(out mapAngleImage);
             HOperatorSet.HomMat2dRotate(mapAngleImage, 1.57, 0, 320, out mapAngleImageRotated);//bild wird um 90 grad gedreht, sodass die laenge auf der x achse liegt
 
-            HOperatorSet.AffineTransRegion(ho_ContourTmp1, out ho_RegionRaw, mapAngleImageRotated, "false");
-            HOperatorSet.AffineTransRegion(ho_ContourTmp2, out ho_ContourRefZoomPolar, mapAngleImageRotated, "false");
+            HOperatorSet.AffineTransRegion(ho_ContourTmp1, out ho_RegionPolar1, mapAngleImageRotated, "false");
+            HOperatorSet.AffineTransRegion(ho_ContourTmp2, out ho_RegionPolar2, mapAngleImageRotated, "false");
 
-            HOperatorSet.Boundary(ho_RegionRaw, out ho_BoundaryPolar1, "inner");
-            HOperatorSet.Boundary(ho_ContourRefZoomPolar, out ho_BoundaryPolar2, "inner");
+            HOperatorSet.Boundary(ho_RegionPolar1, out ho_BoundaryPolar1, "inner");
+            HOperatorSet.Boundary(ho_RegionPolar2, out ho_BoundaryPolar2, "inner");
 
             HTuple hv_RowsPolar1, hv_ColumnsPolar1, hv_RowsPolar2, hv_ColumnsPolar2;
             HOperatorSet.GetRegionPoints(ho_BoundaryPolar1, out hv_RowsPolar1, out hv_ColumnsPolar1);
